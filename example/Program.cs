@@ -1,0 +1,15 @@
+using Codeer.LowCode.Blazor.RequestInterfaces;
+using Example;
+using Example.Components;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+// Each browser circuit gets its own host services, so its records start empty.
+builder.Services.AddScoped<ScriptLog>();
+builder.Services.AddScoped(sp => new Services(ExampleDesign.Create(sp.GetRequiredService<ScriptLog>())));
+
+var app = builder.Build();
+app.UseAntiforgery();
+app.MapStaticAssets();
+app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+app.Run();
