@@ -25,6 +25,8 @@ public class TestHost : BunitContext
         PageRecord = HostServices.ModuleDataService.Create(ExampleDesign.PageModule);
         Services.AddSingleton(HostServices);
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // Titles and headers are checked in the invariant culture's English names.
+        System.Globalization.CultureInfo.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
     }
 
     public T Design<T>() where T : FieldDesignBase
