@@ -19,9 +19,9 @@ public class TestHost : BunitContext
 
     public ModuleData PageRecord { get; }
 
-    public TestHost()
+    public TestHost(bool isDesignMode = false)
     {
-        HostServices = new Services(ExampleDesign.Create(Log));
+        HostServices = new Services(ExampleDesign.Create(Log), isDesignMode);
         PageRecord = HostServices.ModuleDataService.Create(ExampleDesign.PageModule);
         Services.AddSingleton(HostServices);
         JSInterop.Mode = JSRuntimeMode.Loose;

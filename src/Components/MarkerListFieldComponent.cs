@@ -51,6 +51,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     // Without stopping propagation, a click on a marker would also reach the
                     // overlay, and a double-click on a marker would add a new point under it.
                     __builder.AddEventStopPropagationAttribute(19, "onclick", true);
+                    __builder.AddEventStopPropagationAttribute(26, "ondblclick", true);
                     __builder.AddAttribute(20, "b-canda3cnyo");
                     __builder.AddMarkupContent(21, "<div class=\"circle\" b-canda3cnyo></div>\r\n            ");
                     __builder.OpenElement(22, "div");
