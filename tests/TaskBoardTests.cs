@@ -114,8 +114,8 @@ public class TaskBoardTests
         Assert.Equal(("State", "Order", "Card"), (design.StatusField, design.SortIndexField, design.DetailLayoutName));
         Assert.Equal(new[] { "StatusField", "SortIndexField", "DetailLayoutName" }, design.CheckDesign(context).Select(i => i.PropertyName));
 
-        Assert.Equal(1, design.ChangeName(new RenameContext(RenameTarget.Module, "", "Cards", "Tasks")).Count);
-        Assert.Equal("Tasks", design.SearchCondition.ModuleName);
+        Assert.Equal(1, design.ChangeName(new RenameContext(RenameTarget.Module, "", "Cards", "Board")).Count);
+        Assert.Equal("Board", design.SearchCondition.ModuleName);
         Assert.Equal("SearchCondition.ModuleName", design.CheckDesign(context).Last().PropertyName);
     }
 
