@@ -10,21 +10,16 @@ export function initEditor(editor, toolbar, dotNetRef) {
     state.onInput = () => {
         if (!state.silent) dotNetRef.invokeMethodAsync('OnContentChanged', editor.innerHTML);
     };
-    // The last selection inside the editor, restored when a command runs after another element took the focus.
+    // The last selection inside the editor, restored when a command runs after the toolbar, a palette or
+    // the heading list took the focus.
     state.onSelectionChange = () => {
         const range = currentRange(editor);
         if (range) state.savedRange = range.cloneRange();
-    };
-    // Pressing a toolbar button does not take the focus (nor the selection) from the editor.
-    state.onToolbarMouseDown = e => {
-        if (!e.target.closest('select, input')) e.preventDefault();
     };
     editor.addEventListener('input', state.onInput);
     // A link popup closed without a link (empty URL) leaves its highlight until the editor is used again.
     editor.addEventListener('focus', clearHighlight);
     document.addEventListener('selectionchange', state.onSelectionChange);
-    toolbar.addEventListener('mousedown', state.onToolbarMouseDown);
-    state.toolbar = toolbar;
     states.set(editor, state);
 }
 
@@ -116,7 +111,6 @@ export function dispose(editor) {
     editor.removeEventListener('input', state.onInput);
     editor.removeEventListener('focus', clearHighlight);
     document.removeEventListener('selectionchange', state.onSelectionChange);
-    state.toolbar.removeEventListener('mousedown', state.onToolbarMouseDown);
     clearHighlight();
     states.delete(editor);
 }
