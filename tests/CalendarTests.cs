@@ -169,11 +169,11 @@ public class CalendarTests
     [Theory]
     [InlineData("2026-09-30", "Sep 27 – Oct 3 2026")]
     [InlineData("2026-12-30", "Dec 27, 2026 – Jan 2, 2027")]
-    public void WeekTitleSpansMonthAndYearEnds(string date, string title)
+    public async Task WeekTitleSpansMonthAndYearEnds(string date, string title)
     {
         using var host = new TestHost();
         var (field, cut) = host.RenderField<CalendarField>(host.Design<CalendarFieldDesign>());
-        field.SetCurrentDayAsync(DateTime.Parse(date)).Wait();
+        await field.SetCurrentDayAsync(DateTime.Parse(date));
 
         cut.FindAll(".view-btn").Single(b => b.TextContent == "Week").Click();
 
