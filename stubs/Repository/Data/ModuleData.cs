@@ -5,16 +5,14 @@ public class ModuleData
 {
     public ModuleData(string moduleName) => ModuleName = moduleName;
 
-    public string Id { get; set; } = Guid.NewGuid().ToString("N");
-
     public string ModuleName { get; }
 
-    public Dictionary<string, object?> Values { get; } = new();
+    private readonly Dictionary<string, object?> _values = new();
 
     /// <summary>An empty or unknown field name gives null.</summary>
-    public object? GetValue(string fieldName) => Values.GetValueOrDefault(fieldName);
+    public object? GetValue(string fieldName) => _values.GetValueOrDefault(fieldName);
 
-    public void SetValue(string fieldName, object? value) => Values[fieldName] = value;
+    public void SetValue(string fieldName, object? value) => _values[fieldName] = value;
 }
 
 /// <summary>The value a field holds in its record, made by the field design's CreateData().</summary>

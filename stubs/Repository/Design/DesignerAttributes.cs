@@ -3,13 +3,11 @@ namespace Codeer.LowCode.Blazor.Repository.Design;
 
 public enum DesignerScope
 {
-    Field,
     All,
 }
 
 public enum CandidateType
 {
-    None,
     ModuleNameOfFieldData,
     FormLayoutNameOfOwnerModule,
     ScriptMethods,
@@ -20,7 +18,7 @@ public enum CandidateType
 public class DesignerAttribute : Attribute
 {
     public string DisplayName { get; set; } = string.Empty;
-    public DesignerScope Scope { get; set; } = DesignerScope.Field;
+    public DesignerScope Scope { get; set; }
     public CandidateType CandidateType { get; set; }
 }
 
