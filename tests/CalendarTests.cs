@@ -33,16 +33,23 @@ public class CalendarTests
         using var host = new TestHost();
         host.AddRecord("Events", ("Title", "Holiday"), ("Start", Today), ("AllDay", true));
         host.AddRecord("Events", ("Title", "Call"), ("Start", Today.AddHours(9)), ("End", Today.AddHours(10)));
+        host.AddRecord("Events", ("Title", "Midnight"), ("Start", Today));
+        host.AddRecord("Events", ("Title", "Late"), ("Start", Today.AddHours(-1)), ("End", Today));
         var (_, cut) = host.RenderField<CalendarField>(host.Design<CalendarFieldDesign>());
 
         foreach (var view in new[] { "Week", "Day" })
         {
             cut.FindAll(".view-btn").Single(b => b.TextContent == view).Click();
             Assert.Contains("Holiday", cut.Find(".allday-section").TextContent);
-            var call = cut.Find(".time-column-today .time-event");
-            Assert.Contains("top: 432px;", call.GetAttribute("style"));
-            Assert.Contains("height: 48px;", call.GetAttribute("style"));
+            var styles = cut.FindAll(".time-column-today .time-event").ToDictionary(e => e.QuerySelector(".time-event-title")!.TextContent, e => e.GetAttribute("style"));
+            Assert.Equal(new[] { "Midnight", "Call" }, styles.Keys);
+            Assert.Contains("top: 432px;", styles["Call"]);
+            Assert.Contains("height: 48px;", styles["Call"]);
+            Assert.Contains("top: 0px;", styles["Midnight"]);
+            Assert.Contains("height: 24px;", styles["Midnight"]);
         }
+        cut.Find(".toolbar-btn-next").Click();
+        Assert.Empty(cut.FindAll(".time-column-today"));
     }
 
     [Fact]

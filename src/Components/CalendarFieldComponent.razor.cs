@@ -363,7 +363,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     item.Start != default &&
                     !item.AllDay &&
                     item.Start < dayEnd &&
-                    (item.End ?? item.Start) > dayStart)
+                    (item.Start >= dayStart || (item.End ?? item.Start) > dayStart))
                 .Select(item =>
                 {
                     // Clipping to the day keeps multi-day timed entries inside a 0-24h column. An
