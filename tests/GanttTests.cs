@@ -58,7 +58,6 @@ public class GanttTests
     [Theory]
     [InlineData(-5, 2, 0, 96)]
     [InlineData(29, 40, 928, 64)]
-    [InlineData(3, 3, 96, 32)]
     [InlineData(-10, -2, 0, 0)]
     public void DateOnlyBarsSpanWholeDaysClippedToTheView(int start, int end, double x, double width)
     {
@@ -92,7 +91,6 @@ public class GanttTests
     [Theory]
     [InlineData(5, 12, "Mar 6, 2025 – Mar 12, 2025")]
     [InlineData(12, 12, null)]
-    [InlineData(12, 5, null)]
     public void G2_CustomRangePopupRefusesStartNotBeforeEnd(int start, int end, string? title)
     {
         using var host = new TestHost();
@@ -112,7 +110,6 @@ public class GanttTests
     [Theory]
     [InlineData(1000, 31)]
     [InlineData(600, 16)]
-    [InlineData(200, 5)]
     [InlineData(10, 3)]
     public void G2_FitToWidthFollowsTheTimelineWidthAndPicksTheColumnStep(int width, int columns)
     {

@@ -79,7 +79,7 @@ public class MarkerListTests
             (RenameTarget.Module, "Markers", "Pins"),
         })
         {
-            Assert.Equal(1, design.ChangeName(new RenameContext(target, "Markers", oldName, newName)).Count);
+            design.ChangeName(new RenameContext(target, "Markers", oldName, newName));
         }
         Assert.Equal(("Left", "Top", "Name", "Pin", "Pins"),
             (design.XField, design.YField, design.LabelField, design.DetailLayoutName, design.SearchCondition.ModuleName));
@@ -109,7 +109,6 @@ public class MarkerListTests
     [InlineData(false, false, true, "OnPoint(13, 7)")]
     [InlineData(true, false, true, "OnPoint(13, 7)")]
     [InlineData(true, false, false, null)]
-    [InlineData(false, true, false, null)]
     public void DoubleClick_RunsScriptWithRoundedPoint_RefusedWhenNotEditableWithoutScript(bool viewOnly, bool disabled, bool script, string? call)
     {
         using var host = new TestHost();

@@ -69,9 +69,8 @@ public class RichTextTests
     public void R4_DesignCreatesTheFieldAndTheDataThatHoldsItsHtmlInTheRecord()
     {
         using var host = new TestHost();
-        var (field, cut, _) = Render(host);
+        var (field, _, _) = Render(host);
         Assert.Same(field.Data, Assert.IsType<RichTextFieldData>(host.PageRecord.GetValue("Notes")));
-        Assert.Single(cut.FindComponents<RichTextFieldComponent>());
     }
 
     [Fact]

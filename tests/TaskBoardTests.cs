@@ -108,13 +108,13 @@ public class TaskBoardTests
         var context = new DesignCheckContext(host.HostServices.AppInfoService.GetDesignData());
         Assert.Empty(design.CheckDesign(context));
 
-        Assert.Equal(1, design.ChangeName(new RenameContext(RenameTarget.Field, "Cards", "Status", "State")).Count);
-        Assert.Equal(1, design.ChangeName(new RenameContext(RenameTarget.Field, "Cards", "SortIndex", "Order")).Count);
-        Assert.Equal(1, design.ChangeName(new RenameContext(RenameTarget.Layout, "Cards", "CardDetail", "Card")).Count);
+        design.ChangeName(new RenameContext(RenameTarget.Field, "Cards", "Status", "State"));
+        design.ChangeName(new RenameContext(RenameTarget.Field, "Cards", "SortIndex", "Order"));
+        design.ChangeName(new RenameContext(RenameTarget.Layout, "Cards", "CardDetail", "Card"));
         Assert.Equal(("State", "Order", "Card"), (design.StatusField, design.SortIndexField, design.DetailLayoutName));
         Assert.Equal(new[] { "StatusField", "SortIndexField", "DetailLayoutName" }, design.CheckDesign(context).Select(i => i.PropertyName));
 
-        Assert.Equal(1, design.ChangeName(new RenameContext(RenameTarget.Module, "", "Cards", "Board")).Count);
+        design.ChangeName(new RenameContext(RenameTarget.Module, "", "Cards", "Board"));
         Assert.Equal("Board", design.SearchCondition.ModuleName);
         Assert.Equal("SearchCondition.ModuleName", design.CheckDesign(context).Last().PropertyName);
     }

@@ -811,7 +811,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 __builder.AddAttribute(377, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) => OnBarMouseDown(e, capturedIdx, capturedItem)));
                 WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder, 378, "onmousedown", true);
                 WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 379, "onmousedown", true);
-                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 379, "onclick", true);
+                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 463, "onclick", true);
                 __builder.AddAttribute(380, "oncontextmenu", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) => OnBarContextMenu(e, capturedItem)));
                 WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder, 381, "oncontextmenu", true);
                 WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 382, "oncontextmenu", true);

@@ -1,7 +1,6 @@
 using Codeer.LowCode.Blazor.OperatingModel;
 using Codeer.LowCode.Blazor.Repository.Design;
 using Codeer.LowCode.Blazor.Repository.Match;
-using Codeer.LowCode.Blazor.Repository.Data;
 using Codeer.LowCode.Blazor.DesignLogic;
 using Codeer.LowCode.Blazor.DesignLogic.Check;
 using Codeer.LowCode.Blazor.DesignLogic.Refactor;
@@ -120,12 +119,6 @@ public class GanttFieldDesign : FieldDesignBase
     public override FieldBase CreateField()
     {
         return new GanttField(this);
-    }
-
-    public override FieldDataBase? CreateData()
-    {
-        // The tasks and dependencies are records of other modules; the field holds no value.
-        return null;
     }
 
     public override List<DesignCheckInfo> CheckDesign(DesignCheckContext context)

@@ -167,7 +167,7 @@ public class GanttField : FieldBase<GanttFieldDesign>
                 Text = record.GetValue(Design.TextField)?.ToString() ?? string.Empty,
                 Start = start,
                 End = IsDateOnly ? end.AddDays(1) : end,
-                Progress = record.GetValue(Design.ProgressField) is { } progress ? (int)Math.Clamp(Convert.ToDecimal(progress), 0, 100) : 0,
+                Progress = record.GetValue(Design.ProgressField) is { } progress ? Convert.ToInt32(progress) : 0,
             };
         }).ToList();
         DependencyList = (await SearchDependenciesAsync())

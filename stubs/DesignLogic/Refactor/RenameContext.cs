@@ -15,22 +15,16 @@ public enum RenameTarget
 /// <summary>For a field or layout, ModuleName is the module that owns it; for a module, it is unused.</summary>
 public record RenameContext(RenameTarget Target, string ModuleName, string OldName, string NewName)
 {
-    public RenameBuilder Builder(RenameResult baseResult) => new(this, baseResult.Count);
+    public RenameBuilder Builder(RenameResult baseResult) => new(this);
 }
 
-/// <summary>How many references were renamed.</summary>
-public record RenameResult(int Count = 0);
+public record RenameResult;
 
 public class RenameBuilder
 {
     private readonly RenameContext _context;
-    private int _count;
 
-    public RenameBuilder(RenameContext context, int count)
-    {
-        _context = context;
-        _count = count;
-    }
+    public RenameBuilder(RenameContext context) => _context = context;
 
     public RenameBuilder AddModule(string moduleName, Action<string> setter)
         => Apply(RenameTarget.Module, _context.ModuleName, moduleName, setter);
@@ -44,14 +38,13 @@ public class RenameBuilder
     public RenameBuilder AddMatchCondition(ModuleMatchCondition condition)
         => AddModule(condition.ModuleName, value => condition.ModuleName = value);
 
-    public RenameResult Build() => new(_count);
+    public RenameResult Build() => new();
 
     private RenameBuilder Apply(RenameTarget target, string moduleName, string name, Action<string> setter)
     {
         if (_context.Target == target && _context.ModuleName == moduleName && _context.OldName == name && name != string.Empty)
         {
             setter(_context.NewName);
-            _count++;
         }
         return this;
     }
