@@ -15,10 +15,10 @@ public static class ExampleDesign
         var page = new ModuleDesign { Name = PageModule };
         data.Modules.Add(page);
         CalendarExample.Add(data, page, log);
-        GanttExample.Add(data, page, log);
-        TaskBoardExample.Add(data, page, log);
+        GanttExample.Add(data, page);
+        TaskBoardExample.Add(data, page);
         MarkerListExample.Add(data, page, log);
-        RichTextExample.Add(data, page, log);
+        RichTextExample.Add(page);
         return data;
     }
 }

@@ -106,16 +106,13 @@ public class MarkerListTests
 
     /// <summary>The offsets are rounded; without a script a field that is not editable refuses.</summary>
     [Theory]
-    [InlineData(false, false, true, "OnPoint(13, 7)")]
-    [InlineData(true, false, true, "OnPoint(13, 7)")]
-    [InlineData(true, false, false, null)]
-    public void DoubleClick_RunsScriptWithRoundedPoint_RefusedWhenNotEditableWithoutScript(bool viewOnly, bool disabled, bool script, string? call)
+    [InlineData(false, "MarkerListScript", "OnFloorPlanPoint(13, 7)")]
+    [InlineData(true, "MarkerListScript", "OnFloorPlanPoint(13, 7)")]
+    [InlineData(true, "MarkerList", null)]
+    public void DoubleClick_RunsScriptWithRoundedPoint_RefusedWhenNotEditableWithoutScript(bool viewOnly, string name, string? call)
     {
         using var host = new TestHost();
-        host.HostServices.AppInfoService.GetDesignData().ScriptMethods["OnPoint"] = args => host.Log.Add($"OnPoint({args[0]}, {args[1]})");
-        var design = host.Design<MarkerListFieldDesign>();
-        if (script) design.OnDoubleClickPoint = "OnPoint";
-        var (_, cut) = host.RenderField<MarkerListField>(design, viewOnly, disabled);
+        var (_, cut) = host.RenderField<MarkerListField>(host.Design<MarkerListFieldDesign>(name), viewOnly);
 
         cut.Find(".img-overlay").DoubleClick(new MouseEventArgs { OffsetX = 12.6, OffsetY = 7.4 });
 

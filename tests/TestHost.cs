@@ -29,8 +29,9 @@ public class TestHost : BunitContext
         System.Globalization.CultureInfo.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
     }
 
-    public T Design<T>() where T : FieldDesignBase
-        => HostServices.AppInfoService.GetDesignData().Modules.Find(ExampleDesign.PageModule)!.Fields.OfType<T>().Single();
+    /// <summary>The page's field of that type with that name, or the first of that type.</summary>
+    public T Design<T>(string? name = null) where T : FieldDesignBase
+        => HostServices.AppInfoService.GetDesignData().Modules.Find(ExampleDesign.PageModule)!.Fields.OfType<T>().First(f => name == null || f.Name == name);
 
     /// <summary>Adds a record to a module, with values by field name.</summary>
     public ModuleData AddRecord(string module, params (string Field, object? Value)[] values)

@@ -8,7 +8,7 @@ namespace Example;
 /// the day, week and month views, and date-only phases over a custom range the user can change.</summary>
 public static class GanttExample
 {
-    public static void Add(DesignData data, ModuleDesign page, ScriptLog log)
+    public static void Add(DesignData data, ModuleDesign page)
     {
         page.Fields.Add(Create(data, "Gantt", "Tasks", new DateTimeFieldDesign { Name = "Start" }, new DateTimeFieldDesign { Name = "End" }));
         var range = Create(data, "GanttRange", "Phases", new DateFieldDesign { Name = "Start" }, new DateFieldDesign { Name = "End" });

@@ -4,8 +4,9 @@ using Codeer.LowCode.Blazor.Repository.Design;
 
 namespace Example;
 
-/// <summary>A marker list over a floor plan (floorplan.png, embedded in the example), one marker per
-/// record of a markers module. No OnDoubleClickPoint is named, so a double-click adds a record.</summary>
+/// <summary>Two marker lists over a floor plan (floorplan.png, embedded in the example), one marker per
+/// record of a markers module. The first names no OnDoubleClickPoint, so a double-click adds a record;
+/// the second names one, so a double-click runs that script with x, y.</summary>
 public static class MarkerListExample
 {
     public static void Add(DesignData data, ModuleDesign page, ScriptLog log)
@@ -23,17 +24,22 @@ public static class MarkerListExample
         });
         using var picture = new MemoryStream();
         typeof(MarkerListExample).Assembly.GetManifestResourceStream("Example.Designs.floorplan.png")!.CopyTo(picture);
-        var markerList = new MarkerListFieldDesign
+        data.ScriptMethods["OnFloorPlanPoint"] = args => log.Add($"OnFloorPlanPoint({args[0]}, {args[1]})");
+        foreach (var (name, script) in new[] { ("MarkerList", ""), ("MarkerListScript", "OnFloorPlanPoint") })
         {
-            Name = "MarkerList",
-            Base64Image = Convert.ToBase64String(picture.ToArray()),
-            ImageExtension = "png",
-            XField = "X",
-            YField = "Y",
-            LabelField = "Label",
-            DetailLayoutName = "MarkerDetail",
-        };
-        markerList.SearchCondition.ModuleName = "Markers";
-        page.Fields.Add(markerList);
+            var markerList = new MarkerListFieldDesign
+            {
+                Name = name,
+                Base64Image = Convert.ToBase64String(picture.ToArray()),
+                ImageExtension = "png",
+                XField = "X",
+                YField = "Y",
+                LabelField = "Label",
+                DetailLayoutName = "MarkerDetail",
+                OnDoubleClickPoint = script,
+            };
+            markerList.SearchCondition.ModuleName = "Markers";
+            page.Fields.Add(markerList);
+        }
     }
 }

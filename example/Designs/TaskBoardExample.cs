@@ -8,7 +8,7 @@ namespace Example;
 /// <summary>A task board over a cards module, with three statuses; "Done" does not allow adding.</summary>
 public static class TaskBoardExample
 {
-    public static void Add(DesignData data, ModuleDesign page, ScriptLog log)
+    public static void Add(DesignData data, ModuleDesign page)
     {
         data.Modules.Add(new ModuleDesign
         {
