@@ -10,7 +10,8 @@ public static class FieldHost
 {
     /// <summary>
     /// Creates the field, hands it the services and its data (kept in the page's record under the
-    /// field's name, new if the record holds none yet), and lets it read what it shows. A read-only or disabled layout sets the flags.
+    /// field's name, new if the record holds none yet), and lets it read what it shows. A read-only
+    /// or disabled layout sets the flags.
     /// </summary>
     public static async Task<FieldBase> CreateFieldAsync(FieldDesignBase design, Services services, ModuleData record, bool viewOnly, bool disabled)
     {
