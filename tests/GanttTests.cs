@@ -37,6 +37,7 @@ public class GanttTests
     public void G1_TasksShowAsRowsAndBarsInEachView()
     {
         using var host = new TestHost();
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // SVG numbers keep the point under a decimal comma.
         host.AddRecord("Tasks", ("TaskId", "T1"), ("Name", "Design"), ("Start", MonthStart.AddDays(2)), ("End", MonthStart.AddDays(4)), ("Progress", 40m));
         var (_, cut) = host.RenderField<GanttField>(Design(host));
 

@@ -52,6 +52,8 @@ public class MarkerListTests
         var record = host.AddRecord("Markers", ("X", 10m), ("Y", 20m), ("Label", "Desk"));
         var (_, cut) = host.RenderField<MarkerListField>(host.Design<MarkerListFieldDesign>(), viewOnly, disabled);
 
+        // A marker's double-click stops there and adds no point through the picture.
+        Assert.Throws<MissingEventHandlerException>(() => cut.Find(".marker .circle").DoubleClick());
         cut.Find(".marker .circle").Click();
         var editable = !viewOnly && !disabled;
         Assert.Equal(!editable, cut.Find(".detail-dialog input[name='Label']").HasAttribute("readonly"));

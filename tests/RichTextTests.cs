@@ -44,10 +44,11 @@ public class RichTextTests
     {
         using var host = new TestHost();
         var (field, cut, js) = Render(host, viewOnly: true);
-        cut.InvokeAsync(() => field.SetValueAsync("<p>See <a href=\"https://a.example/\">this</a></p>"));
+        cut.InvokeAsync(() => field.SetValueAsync("<p onclick=\"f()\">See <a href=\"https://a.example/\">this</a></p>"));
         cut.FindComponent<RichTextFieldComponent>().Render();
         Assert.Equal("See this", cut.Find(".richtext-view").TextContent);
         Assert.Equal("_blank", cut.Find(".richtext-view a").GetAttribute("target"));
+        Assert.False(cut.Find(".richtext-view p").HasAttribute("onclick"));
         Assert.Empty(cut.FindAll(".richtext-content"));
         Assert.Equal(0, Calls(js, "initEditor"));
 
@@ -61,7 +62,7 @@ public class RichTextTests
     {
         using var host = new TestHost();
         var (field, cut, js) = Render(host);
-        cut.InvokeAsync(() => field.SetDataAsync(new RichTextFieldData { Value = "<p>loaded</p>" }));
+        cut.InvokeAsync(() => field.SetDataAsync(new RichTextFieldData { Value = "<p onclick=\"f()\">loaded</p>" }));
         Assert.Equal("<p>loaded</p>", js.Invocations["setContent"].Single().Arguments[1]);
     }
 

@@ -770,9 +770,9 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             if (x >= 0 && x <= lp.TimelineWidth)
             {
                 __builder.OpenElement(356, "line");
-                __builder.AddAttribute(357, "x1", x);
+                __builder.AddAttribute(357, "x1", F(x));
                 __builder.AddAttribute(358, "y1", lp.HeaderHeight);
-                __builder.AddAttribute(359, "x2", x);
+                __builder.AddAttribute(359, "x2", F(x));
                 __builder.AddAttribute(360, "y2", lp.TotalHeight);
                 __builder.AddAttribute(361, "class", "gantt-today-line");
                 __builder.AddAttribute(362, "b-uig8t8vxua");
@@ -798,9 +798,9 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     continue;
 
                 __builder.OpenElement(368, "rect");
-                __builder.AddAttribute(369, "x", bar.X);
+                __builder.AddAttribute(369, "x", F(bar.X));
                 __builder.AddAttribute(370, "y", bar.Y);
-                __builder.AddAttribute(371, "width", bar.Width);
+                __builder.AddAttribute(371, "width", F(bar.Width));
                 __builder.AddAttribute(372, "height", bar.Height);
                 __builder.AddAttribute(373, "rx", "4");
                 __builder.AddAttribute(374, "ry", "4");
@@ -824,9 +824,9 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     // 40px fill.
                     var progressW = bar.Width * capturedItem.Progress / 100;
                     __builder.OpenElement(384, "rect");
-                    __builder.AddAttribute(385, "x", bar.X);
+                    __builder.AddAttribute(385, "x", F(bar.X));
                     __builder.AddAttribute(386, "y", bar.Y);
-                    __builder.AddAttribute(387, "width", progressW);
+                    __builder.AddAttribute(387, "width", F(progressW));
                     __builder.AddAttribute(388, "height", bar.Height);
                     __builder.AddAttribute(389, "rx", "4");
                     __builder.AddAttribute(390, "ry", "4");
@@ -838,7 +838,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     if (progressW < bar.Width)
                     {
                         __builder.OpenElement(393, "rect");
-                        __builder.AddAttribute(394, "x", bar.X + progressW - 4);
+                        __builder.AddAttribute(394, "x", F(bar.X + progressW - 4));
                         __builder.AddAttribute(395, "y", bar.Y);
                         __builder.AddAttribute(396, "width", "4");
                         __builder.AddAttribute(397, "height", bar.Height);
@@ -851,8 +851,8 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 __builder.OpenElement(400, "g");
                 __builder.AddAttribute(401, "b-uig8t8vxua");
                 __builder.OpenElement(402, "text");
-                __builder.AddAttribute(403, "x", bar.X + 8);
-                __builder.AddAttribute(404, "y", bar.Y + bar.Height / 2.0 + 4);
+                __builder.AddAttribute(403, "x", F(bar.X + 8));
+                __builder.AddAttribute(404, "y", F(bar.Y + bar.Height / 2.0 + 4));
                 __builder.AddAttribute(405, "class", "gantt-task-text");
                 __builder.AddAttribute(406, "pointer-events", "none");
                 __builder.AddAttribute(407, "b-uig8t8vxua");
@@ -1429,7 +1429,8 @@ namespace Codeer.LowCode.Blazor.Extras.Components
 
             // ドラッグ中の座標計算用に、1秒あたりのピクセル幅を計算しておく
             var lp = CalcLayout();
-            var (startDate, endDate) = Field.GetViewDateRange();
+            // This uses the extent of the drawn columns, as GetBarPosition does, so a bar follows the cursor.
+            var (startDate, endDate) = lp.Dates.Count > 0 ? (lp.Dates[0], lp.Dates[^1].Add(lp.TimeUnit)) : Field.GetViewDateRange();
             var totalSeconds = (endDate - startDate).TotalSeconds;
             // A zero-length range falls back to 1 to avoid dividing by zero in OnMouseMove.
             _dragPxPerSecond = totalSeconds > 0 ? lp.TimelineWidth / totalSeconds : 1;

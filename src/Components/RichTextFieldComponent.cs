@@ -1,5 +1,6 @@
 using Codeer.LowCode.Blazor.Components;
 using Codeer.LowCode.Blazor.Extras.Fields;
+using Ganss.Xss;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -37,6 +38,9 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             "#990000", "#b45f06", "#bf9000", "#38761d", "#134f5c", "#0b5394", "#351c75", "#741b47"
         };
 
+        /// <summary>Removes scripts and event handlers from the stored HTML before it is shown.</summary>
+        private static readonly HtmlSanitizer _sanitizer = new();
+
         private string _foreColor = "#000000";
         private string _backColor = "#ffff00";
         private string _linkUrl = string.Empty;
@@ -47,7 +51,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             {
                 __builder.OpenElement(0, "div");
                 __builder.AddAttribute(1, "class", "richtext-view");
-                __builder.AddContent(2, (MarkupString)EnsureLinkTargetBlank(Field.Value ?? string.Empty));
+                __builder.AddContent(2, (MarkupString)EnsureLinkTargetBlank(_sanitizer.Sanitize(Field.Value ?? string.Empty)));
                 __builder.CloseElement();
                 return;
             }
@@ -443,7 +447,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
 
                 if (!string.IsNullOrEmpty(Field.Value))
                 {
-                    await _jsModule.InvokeVoidAsync("setContent", _editorElement, Field.Value);
+                    await _jsModule.InvokeVoidAsync("setContent", _editorElement, _sanitizer.Sanitize(Field.Value));
                 }
 
                 Field.OnDataChangedAsync = OnFieldDataChanged;
@@ -455,7 +459,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             if (_isUpdatingFromJs || _jsModule == null)
                 return;
 
-            await _jsModule.InvokeVoidAsync("setContent", _editorElement, Field.Value);
+            await _jsModule.InvokeVoidAsync("setContent", _editorElement, _sanitizer.Sanitize(Field.Value ?? string.Empty));
             StateHasChanged();
         }
 

@@ -112,8 +112,8 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             builder.OpenElement(7, "div");
             builder.AddAttribute(8, "class", "taskboard-column");
             builder.AddEventPreventDefaultAttribute(9, "ondragover", true);
-            // The column-level drop catches drops outside any card or zone. It uses whatever slot
-            // the last dragover recorded.
+            // The column-level drop catches drops outside any card or zone. It uses the slot the
+            // last dragover recorded in this column, else the top of the column.
             builder.AddAttribute(10, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, () => OnDropOnColumn(statusValue)));
             builder.AddAttribute(11, ScopeAttribute);
 
@@ -365,7 +365,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             // Worked example: dragging the card at index 0 onto the lower half of the card at
             // index 2 in the same column gives 2, then 3 for After, then 2 after the
             // source-removal step.
-            var targetIndex = _dragOverIndex;
+            var targetIndex = _dragOverStatus == statusValue ? _dragOverIndex : -1;
 
             if (_dragOverPosition == DropPosition.After)
             {
@@ -378,7 +378,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 targetIndex--;
             }
 
-            // A Before drop with no dragover recorded leaves _dragOverIndex at -1, so the index is
+            // A Before drop with no dragover recorded in this column gives -1, so the index is
             // clamped to the top of the column.
             if (targetIndex < 0) targetIndex = 0;
 

@@ -65,7 +65,7 @@ public class TaskBoardField : FieldBase<TaskBoardFieldDesign>
         var sourceStatus = item.Module.GetValue(Design.StatusField)?.ToString() ?? string.Empty;
         var target = GetColumnItems(status);
         target.Remove(item);
-        // The component may pass a slot recorded over another column, so the index is kept within this one.
+        // An index past the end of the column appends.
         target.Insert(Math.Min(index, target.Count), item);
         item.Module.SetValue(Design.StatusField, status);
         await SaveSortIndexesAsync(target);
