@@ -89,7 +89,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             __builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnContainerClick));
             // The browser's context menu is suppressed across the whole chart, and task bars open
             // their own menu instead.
-            WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder, 5, "oncontextmenu", true);
+            __builder.AddEventPreventDefaultAttribute(5, "oncontextmenu", true);
             __builder.AddAttribute(6, "b-uig8t8vxua");
             __builder.AddElementReferenceCapture(7, (__value) => {
             Element = __value;
@@ -222,7 +222,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 __builder.AddAttribute(85, "class", "gantt-range-popup");
                 // Propagation is stopped so clicks inside the popup do not reach the overlay,
                 // which closes it.
-                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 86, "onclick", true);
+                __builder.AddEventStopPropagationAttribute(86, "onclick", true);
                 __builder.AddAttribute(87, "b-uig8t8vxua");
                 __builder.OpenElement(88, "div");
                 __builder.AddAttribute(89, "class", "gantt-range-popup-row");
@@ -396,7 +396,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 ) + "; top: " + (
                                                           Px(_contextMenuY)
                 ) + ";");
-                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 196, "onclick", true);
+                __builder.AddEventStopPropagationAttribute(196, "onclick", true);
                 __builder.AddAttribute(197, "b-uig8t8vxua");
                 __builder.OpenElement(198, "div");
                 __builder.AddAttribute(199, "class", "gantt-context-menu-item");
@@ -809,12 +809,12 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 // The default action and propagation are stopped so a press on a bar neither
                 // selects text nor reaches the container click that clears linking and selection.
                 __builder.AddAttribute(377, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) => OnBarMouseDown(e, capturedIdx, capturedItem)));
-                WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder, 378, "onmousedown", true);
-                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 379, "onmousedown", true);
-                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 463, "onclick", true);
+                __builder.AddEventPreventDefaultAttribute(378, "onmousedown", true);
+                __builder.AddEventStopPropagationAttribute(379, "onmousedown", true);
+                __builder.AddEventStopPropagationAttribute(463, "onclick", true);
                 __builder.AddAttribute(380, "oncontextmenu", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) => OnBarContextMenu(e, capturedItem)));
-                WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder, 381, "oncontextmenu", true);
-                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 382, "oncontextmenu", true);
+                __builder.AddEventPreventDefaultAttribute(381, "oncontextmenu", true);
+                __builder.AddEventStopPropagationAttribute(382, "oncontextmenu", true);
                 __builder.AddAttribute(383, "b-uig8t8vxua");
                 __builder.CloseElement();
 
@@ -874,8 +874,8 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     __builder.AddAttribute(415, "rx", "2");
                     __builder.AddAttribute(416, "ry", "2");
                     __builder.AddAttribute(417, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) => StartDrag(e, capturedIdx, DragMode.ResizeLeft)));
-                    WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder, 418, "onmousedown", true);
-                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 419, "onmousedown", true);
+                    __builder.AddEventPreventDefaultAttribute(418, "onmousedown", true);
+                    __builder.AddEventStopPropagationAttribute(419, "onmousedown", true);
                     __builder.AddAttribute(420, "b-uig8t8vxua");
                     __builder.CloseElement();
                     __builder.AddMarkupContent(421, "\r\n        ");
@@ -888,8 +888,8 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     __builder.AddAttribute(428, "rx", "2");
                     __builder.AddAttribute(429, "ry", "2");
                     __builder.AddAttribute(430, "onmousedown", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) => StartDrag(e, capturedIdx, DragMode.ResizeRight)));
-                    WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder, 431, "onmousedown", true);
-                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 432, "onmousedown", true);
+                    __builder.AddEventPreventDefaultAttribute(431, "onmousedown", true);
+                    __builder.AddEventStopPropagationAttribute(432, "onmousedown", true);
                     __builder.AddAttribute(433, "b-uig8t8vxua");
                     __builder.CloseElement();
                 }
@@ -958,7 +958,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 __builder.AddAttribute(451, "class", "gantt-dep-hit-area");
                 __builder.AddAttribute(452, "style", IsEditable ? "" : "cursor: default;");
                 __builder.AddAttribute(453, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnDepLineClick(capturedKey)));
-                WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 454, "onclick", true);
+                __builder.AddEventStopPropagationAttribute(454, "onclick", true);
                 __builder.AddAttribute(455, "b-uig8t8vxua");
                 __builder.CloseElement();
                 __builder.AddMarkupContent(456, "\r\n      ");
