@@ -721,8 +721,8 @@ namespace Codeer.LowCode.Blazor.Extras.Components
 
                 // Weekend shading applies only when the columns are days. In hourly views the flag
                 // is always false.
-                var isWeekend = Field.ViewMode is GanttViewMode.Month or GanttViewMode.CustomRange || Field.IsDateOnly
-                    ? (d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday) : false;
+                var isWeekend = (Field.ViewMode is GanttViewMode.Month or GanttViewMode.CustomRange || Field.IsDateOnly)
+                    && (d.DayOfWeek == DayOfWeek.Saturday || d.DayOfWeek == DayOfWeek.Sunday);
                 if (isWeekend)
                 {
                     __builder.OpenElement(335, "rect");
@@ -979,8 +979,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
         /// <summary>表示タイトルを取得します。</summary>
         private string GetTitle()
         {
-            var (start, end) = Field.GetViewDateRange();
-            var firstDay = start;
+            var (firstDay, end) = Field.GetViewDateRange();
             // The range end is treated as exclusive, so the title shows the day before it as the
             // last day.
             var lastDay = end.AddDays(-1);
@@ -1358,11 +1357,10 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             // viewEnd is the start of the last column plus one unit, so unitCount equals
             // Dates.Count whenever every step is uniform.
             var unitCount = (viewEnd - viewStart).TotalSeconds / lp.TimeUnit.TotalSeconds;
-            var totalWidth = lp.TimelineWidth;
             // This is the fraction of the visible period elapsed since viewStart, scaled to the
             // full timeline width.
             var nowFraction = (now - viewStart).TotalSeconds / lp.TimeUnit.TotalSeconds / unitCount;
-            return nowFraction * totalWidth;
+            return nowFraction * lp.TimelineWidth;
         }
 
         private string TodayMarker(double x, int headerHeight)
@@ -1387,10 +1385,9 @@ namespace Codeer.LowCode.Blazor.Extras.Components
 
             if (endFraction <= startFraction) return new BarPosition(0, 0, 0, 0);
 
-            var totalWidth = lp.TimelineWidth;
-            var pxPerFraction = totalWidth / unitCount;
+            var pxPerFraction = lp.TimelineWidth / unitCount;
             var x = startFraction * pxPerFraction;
-            var y = lp.HeaderHeight + rowIdx * lp.RowHeight + (double)BarPadding;
+            var y = lp.HeaderHeight + rowIdx * lp.RowHeight + BarPadding;
             // The width never drops below 4px, so very short tasks stay visible and clickable.
             var width = Math.Max((endFraction - startFraction) * pxPerFraction, 4);
             // For example, a 40px row with 6px padding gives a 28px bar that starts 6px below the
