@@ -76,7 +76,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             + (Field.IsViewModeEnabled(GanttViewMode.Week) ? 1 : 0)
             + (Field.IsViewModeEnabled(GanttViewMode.Month) ? 1 : 0);
 
-        private CultureInfo _culture => CultureInfo.CurrentUICulture;
+        private CultureInfo Culture => CultureInfo.CurrentUICulture;
 
         private bool ShowDetailHeader => Field.Design.ShowDetailHeader;
 
@@ -987,23 +987,23 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             if (Field.ViewMode == GanttViewMode.CustomRange)
             {
                 return string.Format(Resources.RangeTitleFormat,
-                    firstDay.ToString(Resources.DateFormatDateShort, _culture),
-                    lastDay.ToString(Resources.DateFormatDateShort, _culture));
+                    firstDay.ToString(Resources.DateFormatDateShort, Culture),
+                    lastDay.ToString(Resources.DateFormatDateShort, Culture));
             }
 
             return Field.ViewMode switch
             {
-                GanttViewMode.Day => firstDay.ToString(Resources.DateFormatMonthDayShort, _culture),
+                GanttViewMode.Day => firstDay.ToString(Resources.DateFormatMonthDayShort, Culture),
                 GanttViewMode.Month => firstDay.Month == lastDay.Month
-                    ? firstDay.ToString(Resources.DateFormatMonthNameFull, _culture)
+                    ? firstDay.ToString(Resources.DateFormatMonthNameFull, Culture)
                     : string.Format(Resources.RangeTitleFormat,
-                        firstDay.ToString(Resources.DateFormatMonthNameShort, _culture),
-                        lastDay.ToString(Resources.DateFormatMonthNameFull, _culture)),
+                        firstDay.ToString(Resources.DateFormatMonthNameShort, Culture),
+                        lastDay.ToString(Resources.DateFormatMonthNameFull, Culture)),
                 _ => firstDay.Month == lastDay.Month
-                    ? string.Format(Resources.WeekTitleSameMonth, firstDay.ToString(Resources.DateFormatMonthNameFull, _culture), firstDay.Day, lastDay.Day, "")
+                    ? string.Format(Resources.WeekTitleSameMonth, firstDay.ToString(Resources.DateFormatMonthNameFull, Culture), firstDay.Day, lastDay.Day, "")
                     : string.Format(Resources.RangeTitleFormat,
-                        firstDay.ToString(Resources.DateFormatMonthDayShort, _culture),
-                        lastDay.ToString(Resources.DateFormatMonthDayShort, _culture)),
+                        firstDay.ToString(Resources.DateFormatMonthDayShort, Culture),
+                        lastDay.ToString(Resources.DateFormatMonthDayShort, Culture)),
             };
         }
 
@@ -1292,7 +1292,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             {
                 if (d.Month != curMonth || d.Year != curYear)
                 {
-                    groups.Add(new MonthGroup(new DateTime(curYear, curMonth, 1).ToString(Resources.DateFormatMonthNameFull, _culture), count));
+                    groups.Add(new MonthGroup(new DateTime(curYear, curMonth, 1).ToString(Resources.DateFormatMonthNameFull, Culture), count));
                     curMonth = d.Month;
                     curYear = d.Year;
                     count = 0;
@@ -1301,7 +1301,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             }
             if (count > 0)
             {
-                groups.Add(new MonthGroup(new DateTime(curYear, curMonth, 1).ToString(Resources.DateFormatMonthNameFull, _culture), count));
+                groups.Add(new MonthGroup(new DateTime(curYear, curMonth, 1).ToString(Resources.DateFormatMonthNameFull, Culture), count));
             }
             return groups;
         }
@@ -1317,7 +1317,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 if (d.Date != cur)
                 {
                     groups.Add(new DayGroup(
-                        cur.ToString(Resources.DateFormatDayGroupShort, _culture),
+                        cur.ToString(Resources.DateFormatDayGroupShort, Culture),
                         cur, count));
                     cur = d.Date;
                     count = 0;
@@ -1327,7 +1327,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             if (count > 0)
             {
                 groups.Add(new DayGroup(
-                        cur.ToString(Resources.DateFormatDayGroupShort, _culture),
+                        cur.ToString(Resources.DateFormatDayGroupShort, Culture),
                         cur, count));
             }
             return groups;
@@ -1443,8 +1443,8 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             // The delta is rounded to a whole number of snap units. For example, a 30px drag at
             // 14px per hour in Week view with a 1h snap gives round(2.14) = 2, which is a 2-hour
             // shift.
-            var deltaTicks = (long)Math.Round(deltaX / _dragPxPerSecond / snapUnit.TotalSeconds);
-            var deltaSpan = TimeSpan.FromTicks(snapUnit.Ticks * deltaTicks);
+            var deltaSnapUnits = (long)Math.Round(deltaX / _dragPxPerSecond / snapUnit.TotalSeconds);
+            var deltaSpan = TimeSpan.FromTicks(snapUnit.Ticks * deltaSnapUnits);
 
             var item = Field.Items[_dragIdx];
             switch (_dragMode)
