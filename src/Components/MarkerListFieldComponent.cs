@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Codeer.LowCode.Blazor.Components;
 using Codeer.LowCode.Blazor.Extras.Fields;
+using Codeer.LowCode.Blazor.Extras.Properties;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -29,12 +30,12 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                 __builder.AddAttribute(3, "b-canda3cnyo");
                 __builder.OpenElement(4, "div");
                 __builder.AddAttribute(5, "class", "img-overlay");
-                __builder.AddAttribute(6, "ondblclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, new System.Func<MouseEventArgs, System.Threading.Tasks.Task>(HandleBackgroundClick)));
+                __builder.AddAttribute(6, "ondblclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleBackgroundClick));
                 __builder.AddAttribute(7, "style", IsEditable ? "" : "cursor: default;");
                 __builder.AddAttribute(8, "b-canda3cnyo");
                 __builder.OpenElement(9, "img");
                 __builder.AddAttribute(10, "src", "data:image/" + Field.ImageExtension + ";base64," + Field.ObjectUrl);
-                __builder.AddAttribute(11, "alt", Codeer.LowCode.Blazor.Extras.Properties.Resources.Base64Image);
+                __builder.AddAttribute(11, "alt", Resources.Base64Image);
                 __builder.AddAttribute(12, "class", "base-img");
                 // Turning off dragging keeps the browser's image drag from interfering with
                 // double-clicks on the picture.
@@ -47,7 +48,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
                     __builder.OpenElement(15, "div");
                     __builder.AddAttribute(16, "class", "marker");
                     __builder.AddAttribute(17, "style", GetMarkerStyle(m));
-                    __builder.AddAttribute(18, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, new System.Func<System.Threading.Tasks.Task>(() => HandleMarkerClick(m))));
+                    __builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleMarkerClick(m)));
                     // Without stopping propagation, a click on a marker would also reach the
                     // overlay, and a double-click on a marker would add a new point under it.
                     __builder.AddEventStopPropagationAttribute(19, "onclick", true);

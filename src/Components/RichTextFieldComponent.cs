@@ -441,7 +441,7 @@ namespace Codeer.LowCode.Blazor.Extras.Components
             await base.OnAfterRenderAsync(firstRender);
             if (firstRender && !Field.IsViewOnly)
             {
-                _jsModule = await JSRuntime.InvokeAsync<IJSObjectReference>("import", $"./_content/Codeer.LowCode.Blazor.Extras/richtext-interop.js");
+                _jsModule = await JSRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/Codeer.LowCode.Blazor.Extras/richtext-interop.js");
                 _dotNetRef = DotNetObjectReference.Create(this);
                 await _jsModule.InvokeVoidAsync("initEditor", _editorElement, _toolbarElement, _dotNetRef);
 
